@@ -1,0 +1,136 @@
+using System;
+using System.Text;
+using System.Runtime.InteropServices;
+using System.Runtime;
+
+namespace jalritro
+{
+    /// <summary>
+    /// P/Invoke bindings to the J-Link library; each call runs against the single connection opened
+    /// by JLINKARM_Open.
+    /// </summary>
+    public static class JlinkAPI
+    {
+        #region JLinkOperateAPI
+        //OpenJlink
+        [DllImport("JlinkARM.dll")]
+        public static extern int JLINKARM_Open();
+        /// <summary>
+        /// Open and IsOpen use the platform default calling convention, unlike the Cdecl entries
+        /// below.
+        /// </summary>
+        [DllImport("JlinkARM.dll")]
+        public static extern bool JLINKARM_IsOpen();
+        /// <summary>
+        /// Interface 1 is what Program selects for SWD.
+        /// </summary>
+        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]//必须有，若无则JLINK_TIF_SWD会有问题
+        public static extern int JLINKARM_TIF_Select(int param1);
+        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int JLINKARM_SetSpeed(int param1);
+        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int JLINKARM_Reset();
+        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int JLINKARM_Halt();
+        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern Boolean JLINKARM_IsHalted();
+        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int JLINKARM_Go();
+        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int JLINKARM_Close();
+        //end OpenJlink
+        #endregion
+
+        #region JLinkDefaultFunction
+        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int JLINKARM_IsConnected();
+        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int JLINKARM_TIF_GetAvailable();
+        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int JLINKARM_ReadReg(int regIndex);
+        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int JLINK_GetSN();
+        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int JLINK_GetDLLVersion();
+        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int JLINK_EMU_GetNumDevices();
+        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int JLINKARM_GetDeviceId();
+        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int JLINKARM_GetId();
+
+        /// <summary>
+        /// The caller supplies the buffer the firmware string is written into.
+        /// </summary>
+        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern void JLINKARM_GetFirmwareString(IntPtr aa);
+
+        /// <summary>
+        /// The caller supplies the buffer; its size is not passed, so it must be large enough for
+        /// the whole string.
+        /// </summary>
+        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern int JLINKARM_GetFeatureString([Out] [MarshalAs(UnmanagedType.LPArray)] byte[] oBuffer);
+        /// <summary>
+        /// The returned native string is marshalled into a StringBuilder.
+        /// </summary>
+        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern StringBuilder JLINKARM_GetCompileDateTime();
+
+        /// <summary>
+        /// The delegate must stay referenced while logging is enabled, or the garbage collector may
+        /// free it while native code still calls it.
+        /// </summary>
+        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern void JLINKARM_EnableLogCom(LogComDelegate aa);
+        //end JLinkDefaultFunction
+        #endregion
+
+        #region JLinkWriteReadFunction
+        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern void JLINKARM_ReadMemU32(uint addr, uint leng, ref uint buf, ref byte status);
+        /// <summary>
+        /// The write calls pass a single value, while the ReadMem calls fill leng items into buf
+        /// and set status.
+        /// </summary>
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern void JLINKARM_WriteU32(uint addr, uint dat);
+
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern void JLINKARM_ReadMemU16(uint addr, uint leng, ref ushort buf, ref byte status);
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern void JLINKARM_WriteU16(uint addr, ushort dat);
+
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern void JLINKARM_ReadMemU8(uint addr, uint leng, ref byte buf, ref byte status);
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern void JLINKARM_WriteU8(uint addr, byte dat);
+
+        /// <summary>
+        /// size is in bytes and must not exceed buf's length.
+        /// </summary>
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern void JLINKARM_WriteMem(uint addr, uint size, byte[] buf);
+
+        /// <summary>
+        /// 设置缓存标志
+        /// </summary>
+        /// <param name="Flag"></param>
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern void JLINKARM_BeginDownload(uint Flag);
+
+        /// <summary>
+        /// 停止缓存，写入Flash
+        /// </summary>
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern void JLINKARM_EndDownload();
+
+        /// <summary>
+        /// 执行Jlink操作命令
+        /// </summary>
+        /// <param name="cmd"></param>
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        public static extern void JLINKARM_ExecCommand(string cmd, int v1, int v2, int v3);
+        #endregion
+    }
+}
