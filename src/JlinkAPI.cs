@@ -72,10 +72,11 @@ namespace jalritro
         [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int JLINKARM_GetFeatureString([Out] [MarshalAs(UnmanagedType.LPArray)] byte[] oBuffer);
         /// <summary>
-        /// The returned native string is marshalled into a StringBuilder.
+        /// The returned pointer is to the library's own native string; read it with
+        /// Marshal.PtrToStringAnsi.
         /// </summary>
         [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern StringBuilder JLINKARM_GetCompileDateTime();
+        public static extern IntPtr JLINKARM_GetCompileDateTime();
 
         /// <summary>
         /// The delegate must stay referenced while logging is enabled, or the garbage collector may

@@ -44,7 +44,7 @@ namespace jalritro
             
             if (File.Exists(filePath))
             {
-                var fs = new FileStream(filePath, FileMode.Open);
+                var fs = new FileStream(filePath, FileMode.Open, FileAccess.Read);
                 var reader = new BinaryReader(fs);
 
                 // The core is halted before writing so running firmware does not interfere with

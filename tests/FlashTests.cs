@@ -72,6 +72,12 @@ namespace jalritro.Tests
             var positions = steps.Select(step => err.IndexOf(step, StringComparison.Ordinal)).ToArray();
             Assert.DoesNotContain(-1, positions);
             Assert.Equal(positions.OrderBy(p => p), positions);
+
+            // An image that another program holds and no one may open for writing (the file this
+            // test process runs from) is still read and flashed.
+            var busy = Environment.ProcessPath!;
+            (_, _, dir) = Run(new[] { "-f", busy }, Array.Empty<(string, byte[])>());
+            Assert.Equal(File.ReadAllBytes(busy), Target(dir, 0x08000000, (int)new FileInfo(busy).Length));
         }
 
         [Fact]
