@@ -76,8 +76,9 @@ namespace jalritro.Tests
             // An image that another program holds and no one may open for writing (the file this
             // test process runs from) is still read and flashed.
             var busy = Environment.ProcessPath!;
+            var busyImage = File.ReadAllBytes(busy);
             (_, _, dir) = Run(new[] { "-f", busy }, Array.Empty<(string, byte[])>());
-            Assert.Equal(File.ReadAllBytes(busy), Target(dir, 0x08000000, (int)new FileInfo(busy).Length));
+            Assert.Equal(busyImage, Target(dir, 0x08000000, busyImage.Length));
         }
 
         [Fact]
