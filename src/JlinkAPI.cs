@@ -13,82 +13,82 @@ namespace jalritro
     {
         #region JLinkOperateAPI
         //OpenJlink
-        [DllImport("JlinkARM.dll")]
+        [DllImport("JLinkARM.dll")]
         public static extern int JLINKARM_Open();
         /// <summary>
         /// Open and IsOpen use the platform default calling convention, unlike the Cdecl entries
         /// below.
         /// </summary>
-        [DllImport("JlinkARM.dll")]
+        [DllImport("JLinkARM.dll")]
         public static extern bool JLINKARM_IsOpen();
         /// <summary>
         /// Interface 1 is what Program selects for SWD.
         /// </summary>
-        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]//必须有，若无则JLINK_TIF_SWD会有问题
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]//必须有，若无则JLINK_TIF_SWD会有问题
         public static extern int JLINKARM_TIF_Select(int param1);
-        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int JLINKARM_SetSpeed(int param1);
-        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int JLINKARM_Reset();
-        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int JLINKARM_Halt();
-        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern Boolean JLINKARM_IsHalted();
-        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int JLINKARM_Go();
-        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int JLINKARM_Close();
         //end OpenJlink
         #endregion
 
         #region JLinkDefaultFunction
-        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int JLINKARM_IsConnected();
-        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int JLINKARM_TIF_GetAvailable();
-        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int JLINKARM_ReadReg(int regIndex);
-        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int JLINK_GetSN();
-        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int JLINK_GetDLLVersion();
-        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int JLINK_EMU_GetNumDevices();
-        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int JLINKARM_GetDeviceId();
-        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int JLINKARM_GetId();
 
         /// <summary>
         /// The caller supplies the buffer the firmware string is written into.
         /// </summary>
-        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern void JLINKARM_GetFirmwareString(IntPtr aa);
 
         /// <summary>
         /// The caller supplies the buffer; its size is not passed, so it must be large enough for
         /// the whole string.
         /// </summary>
-        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int JLINKARM_GetFeatureString([Out] [MarshalAs(UnmanagedType.LPArray)] byte[] oBuffer);
         /// <summary>
         /// The returned pointer is to the library's own native string; read it with
         /// Marshal.PtrToStringAnsi.
         /// </summary>
-        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern IntPtr JLINKARM_GetCompileDateTime();
 
         /// <summary>
         /// The delegate must stay referenced while logging is enabled, or the garbage collector may
         /// free it while native code still calls it.
         /// </summary>
-        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern void JLINKARM_EnableLogCom(LogComDelegate aa);
         //end JLinkDefaultFunction
         #endregion
 
         #region JLinkWriteReadFunction
-        [DllImport("JlinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
+        [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern void JLINKARM_ReadMemU32(uint addr, uint leng, ref uint buf, ref byte status);
         /// <summary>
         /// The write calls pass a single value, while the ReadMem calls fill leng items into buf
