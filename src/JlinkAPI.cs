@@ -25,9 +25,9 @@ namespace jalritro
         /// Interface 1 is what Program selects for SWD.
         /// </summary>
         [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]//必须有，若无则JLINK_TIF_SWD会有问题
-        public static extern int JLINKARM_TIF_Select(int param1);
+        public static extern int JLINKARM_TIF_Select(int interfaceType);
         [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern int JLINKARM_SetSpeed(int param1);
+        public static extern int JLINKARM_SetSpeed(int speed);
         [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern int JLINKARM_Reset();
         [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
@@ -63,7 +63,7 @@ namespace jalritro
         /// The caller supplies the buffer the firmware string is written into.
         /// </summary>
         [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern void JLINKARM_GetFirmwareString(IntPtr aa);
+        public static extern void JLINKARM_GetFirmwareString(IntPtr buffer);
 
         /// <summary>
         /// The caller supplies the buffer; its size is not passed, so it must be large enough for
@@ -83,7 +83,7 @@ namespace jalritro
         /// free it while native code still calls it.
         /// </summary>
         [DllImport("JLinkARM.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern void JLINKARM_EnableLogCom(LogComDelegate aa);
+        public static extern void JLINKARM_EnableLogCom(LogComDelegate callback);
         //end JLinkDefaultFunction
         #endregion
 

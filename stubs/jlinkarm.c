@@ -27,9 +27,9 @@ int JLINKARM_IsOpen(void)
     return target >= 0;
 }
 
-int JLINKARM_TIF_Select(int param1)
+int JLINKARM_TIF_Select(int interfaceType)
 {
-    fprintf(stderr, "JLINKARM_TIF_Select %d\n", param1);
+    fprintf(stderr, "JLINKARM_TIF_Select %d\n", interfaceType);
     return 0;
 }
 
@@ -38,9 +38,9 @@ void JLINKARM_ExecCommand(const char *cmd, int v1, int v2, int v3)
     fprintf(stderr, "JLINKARM_ExecCommand %s\n", cmd);
 }
 
-int JLINKARM_SetSpeed(int param1)
+int JLINKARM_SetSpeed(int speed)
 {
-    fprintf(stderr, "JLINKARM_SetSpeed %d\n", param1);
+    fprintf(stderr, "JLINKARM_SetSpeed %d\n", speed);
     return 0;
 }
 
