@@ -10,7 +10,7 @@ namespace jalritro
         {
             // Options are read as "-x value" pairs; later steps fall back to defaults when "-d",
             // "-f" or "-o" is absent.
-            var argv = ArgParser(args);
+            var options = ArgParser(args);
 
             // Jlink 基础部分初始化
             try
@@ -18,9 +18,8 @@ namespace jalritro
                 // Any exception here, such as the DLL not being found, is reported as a missing
                 // driver and ends the run before any probe call below.
                 JlinkAPI.JLINKARM_Open();
-                var isOpen = JlinkAPI.JLINKARM_IsOpen();
 
-                if (!isOpen)
+                if (!JlinkAPI.JLINKARM_IsOpen())
                 {
                     Console.WriteLine("Jlink未连接！");
                     return;
@@ -36,11 +35,11 @@ namespace jalritro
             JlinkAPI.JLINKARM_TIF_Select(1);// SWD mode
             // The chip name must be set before download so the library knows the target's flash
             // layout; without "-d" it is STM32F103C8.
-            JlinkAPI.JLINKARM_ExecCommand("device = " + ((argv.ContainsKey("-d") )? argv["-d"] :"STM32F103C8"), 0, 4000, 0);
+            JlinkAPI.JLINKARM_ExecCommand("device = " + ((options.ContainsKey("-d") )? options["-d"] :"STM32F103C8"), 0, 4000, 0);
             JlinkAPI.JLINKARM_SetSpeed(4000);
 
             // 程序烧录部分
-            var filePath = (argv.ContainsKey("-f"))? argv["-f"]: "output.bin";
+            var filePath = (options.ContainsKey("-f"))? options["-f"]: "output.bin";
             
             if (File.Exists(filePath))
             {
@@ -57,7 +56,7 @@ namespace jalritro
                 JlinkAPI.JLINKARM_BeginDownload(0);
                 // "-o" is parsed as hex, with or without a 0x prefix, so "8000000" gives
                 // 0x08000000; a non-hex value throws and ends the run.
-                var targetAddress = (argv.ContainsKey("-o"))? Convert.ToInt32(argv["-o"], 16): 0x08000000;
+                var targetAddress = (options.ContainsKey("-o"))? Convert.ToInt32(options["-o"], 16): 0x08000000;
                 // The whole file is read into one buffer, so its length must fit in an int.
                 JlinkAPI.JLINKARM_WriteMem((uint)targetAddress, (uint)fs.Length, reader.ReadBytes((int)fs.Length));
                 JlinkAPI.JLINKARM_EndDownload();
