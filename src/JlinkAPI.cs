@@ -1,7 +1,5 @@
 using System;
-using System.Text;
 using System.Runtime.InteropServices;
-using System.Runtime;
 
 namespace jalritro
 {
